@@ -1,5 +1,4 @@
 using System.Linq;
-using SortHeim;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -21,9 +20,12 @@ public class LoadTests
             .GetComponentsInChildren<Button>(true).Select(b => b.name).Where(n => n.StartsWith("SortHeim_")).ToArray();
 
     [Fact]
-    public void LoadedPluginAddsTheButtonsUntilItIsDestroyed()
+    public void LoadedPluginBindsItsSettingsAndAddsTheButtonsUntilItIsDestroyed()
     {
-        var plugin = new GameObject("BepInEx_Manager").AddComponent<SortHeimPlugin>();
+        SortHeimPlugin plugin = null;
+        string log = PluginTest.Output(() => plugin = new GameObject("BepInEx_Manager").AddComponent<SortHeimPlugin>());
+        Assert.Contains("SortHeim 1.1.1 loaded", log);
+        Assert.Equal(ButtonStyle.Icons, plugin.Config.Bind("UI", "ButtonStyle", ButtonStyle.Text, "").Value);
         Assert.Equal(ButtonNames, SortButtons());
 
         Object.Destroy(plugin);
