@@ -48,13 +48,14 @@ Prefab("Grausten", "Grausten", ItemType.Material, 2f, 50);
 var objectDB = new GameObject("ObjectDB", typeof(ObjectDB)).GetComponent<ObjectDB>();
 var encumberedIcon = Sprite.Create(new Texture2D(32, 32, TextureFormat.RGBA32, false), new Rect(0f, 0f, 32f, 32f), new Vector2(0.5f, 0.5f));
 objectDB.m_StatusEffects.Add(new StatusEffect { name = "Encumbered", m_icon = encumberedIcon });
+var forge = new GameObject("forge", typeof(CraftingStation)).GetComponent<CraftingStation>();
+forge.m_name = "$piece_forge";
 objectDB.m_recipes.Add(new Recipe
 {
     m_item = prefabs["Bronze"],
-    m_craftingStation = new GameObject("forge", typeof(CraftingStation)).GetComponent<CraftingStation>(),
+    m_craftingStation = forge,
     m_resources = [new Piece.Requirement { m_resItem = prefabs["Copper"] }, new Piece.Requirement { m_resItem = prefabs["Tin"] }],
 });
-objectDB.m_recipes[0].m_craftingStation.m_name = "$piece_forge";
 
 var smelter = new GameObject("smelter", typeof(Smelter));
 smelter.GetComponent<Smelter>().m_conversion.AddRange([

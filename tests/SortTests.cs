@@ -51,17 +51,15 @@ public class SortTests : PluginTest
     private static void LoadWorld()
     {
         ItemDrop Drop(string name) => new GameObject(name, typeof(ItemDrop)).GetComponent<ItemDrop>();
-        Recipe Recipe(string item, string station, string ingredient) => new()
+        Recipe Recipe(string item, string station, string ingredient)
         {
-            m_item = Drop(item),
-            m_craftingStation = new GameObject(station, typeof(CraftingStation)).GetComponent<CraftingStation>(),
-            m_resources = [new Piece.Requirement { m_resItem = Drop(ingredient) }],
-        };
+            var table = new GameObject(station, typeof(CraftingStation)).GetComponent<CraftingStation>();
+            table.m_name = station;
+            return new() { m_item = Drop(item), m_craftingStation = table, m_resources = [new Piece.Requirement { m_resItem = Drop(ingredient) }] };
+        }
 
         ObjectDB db = new GameObject("ObjectDB", typeof(ObjectDB)).GetComponent<ObjectDB>();
-        db.m_recipes.AddRange([Recipe("Lantern", "", "Resin"), Recipe("Sausages", "", "Entrails")]);
-        db.m_recipes[0].m_craftingStation.m_name = "$piece_artisanstation";
-        db.m_recipes[1].m_craftingStation.m_name = "$piece_cauldron";
+        db.m_recipes.AddRange([Recipe("Lantern", "$piece_artisanstation", "Resin"), Recipe("Sausages", "$piece_cauldron", "Entrails")]);
         var smelter = new GameObject("smelter", typeof(Smelter));
         smelter.GetComponent<Smelter>().m_conversion.Add(new Smelter.ItemConversion { m_from = Drop("SilverOre"), m_to = Drop("Silver") });
         new GameObject("_NetScene", typeof(ZNetScene)).GetComponent<ZNetScene>().m_prefabs.Add(smelter);
