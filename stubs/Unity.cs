@@ -178,7 +178,7 @@ public class Sprite : Object
 
 public enum TextureFormat { RGBA32 }
 
-public enum FilterMode { Point, Bilinear }
+public enum FilterMode { Bilinear }
 
 public class Texture2D : Object
 {
@@ -205,7 +205,8 @@ public static class ImageConversion
     }
 }
 
-public enum KeyCode { None, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, LeftShift, LeftControl, LeftAlt }
+// The keys the start and the tests press.
+public enum KeyCode { None, N, R, T, W }
 
 // The keyboard as the host reports it: keys held down, and those pressed since the frame began.
 public static class Input
