@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using BepInEx.Configuration;
 using UnityEngine;
 using UnityEngine.UI;
 using static ItemDrop.ItemData;
