@@ -178,7 +178,7 @@ namespace SortHeim
 					var tiers = items.ToDictionary(i => i, RarityTiers.Get);
 
 					// Unknown tiers go last in either direction.
-					primary = items.OrderBy(i => tiers[i] == -1 ? 1 : 0);
+					primary = items.OrderBy(i => tiers[i] == RarityTiers.Unknown ? 1 : 0);
 					primary = descending ? primary.ThenByDescending(i => tiers[i]) : primary.ThenBy(i => tiers[i]);
 					primary = primary.ThenBy(ItemCategories.Get).ThenBy(DisplayName, byName);
 					break;
