@@ -47,12 +47,12 @@ namespace SortHeim
 
 			// Text mode clones Take All's own width, which fits a word comfortably; icon mode uses
 			// buttons one and a half times the template's height wide.
-			float iconSize = SortHeimPlugin.Style.Value == ButtonStyle.Text
+			float autoWidth = SortHeimPlugin.Style.Value == ButtonStyle.Text
 				? templateRect.rect.width
 				: Mathf.Round(templateHeight * 1.5f);
-			if (iconSize <= 1f) iconSize = 140f;
+			if (autoWidth <= 1f) autoWidth = 140f;
 
-			float width = SortHeimPlugin.ButtonWidth.Value > 0f ? SortHeimPlugin.ButtonWidth.Value : iconSize;
+			float width = SortHeimPlugin.ButtonWidth.Value > 0f ? SortHeimPlugin.ButtonWidth.Value : autoWidth;
 			var size = new Vector2(width, templateHeight);
 
 			// Clones without a tooltip of their own borrow the prefab of the first one found in the GUI.
