@@ -17,9 +17,9 @@ namespace SortHeim
 
 		public static bool SortOpenContainer(SortMode mode)
 		{
-			if (!CanSortNow(out InventoryGui _)) return false;
+			if (!CanSortNow(out InventoryGui gui)) return false;
 
-			Container container = InventoryGui.instance.m_currentContainer;
+			Container container = gui.m_currentContainer;
 			if (container == null) return false;
 
 			// Only the owner writes to a container's ZDO; anyone else's changes never stick.
